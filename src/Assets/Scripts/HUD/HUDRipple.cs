@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HUDRipple : MonoBehaviour {
+
+    public HUDFinger TheFinger;
+
+    public void StartRipple()
+    {
+        TheFinger.StartRipple();
+    }
+}
