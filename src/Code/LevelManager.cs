@@ -55,7 +55,7 @@ public class LevelManager : MonoBehaviour
 		{
 			player.StartPlayer();
 
-			if ( player.Type == PlayerScript.ControllerType.Human )
+			if ( player.Type == PlayerScript.CharacterType.Player )
 			{
 				HumanPlayers.Add( player );
 			}

@@ -19,6 +19,7 @@ public class DatabaseInterface : MonoBehaviour
     public bool PendingMessage;
     public bool PendingChange;
     public string DBMessage;
+    public string ServerURL = "https://www.studio.example/php/DreamMachine.php";
 
     void Awake()
     {
@@ -64,7 +65,7 @@ public class DatabaseInterface : MonoBehaviour
             }
         }
 
-        string sendStr = "https://www.studio.example/php/DreamMachine.php?command=LogOn" + logOnStr;
+        string sendStr = ServerURL + "?command=LogOn" + logOnStr;
         Debug.Log("URL sent " + sendStr);
 
         WWW www = new WWW(sendStr);

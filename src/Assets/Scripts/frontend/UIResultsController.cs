@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
 using SmartLocalization;
 
 public class UIResultsController : MonoBehaviour
@@ -29,6 +30,7 @@ public class UIResultsController : MonoBehaviour
 
     public void RefocusResultsScreen()
     {
+        EventSystem.current.SetSelectedGameObject(DefaultButton);
     }
 
     // Use this for initialization

@@ -401,7 +401,9 @@ public class GameMaster : MonoBehaviour
         if (level >= LevelOffset)
         {
             InGameHUD = (Transform)Instantiate(InGameHUDPrefab);
+            InGameHUD.gameObject.SetActive(true);
             HUDController = InGameHUD.GetComponentInChildren<UIController>();
+            SaveLoad.instance.StartedPlay();
 
             // Reset level savepoint if this is a new level
             int LevelIndex = CurrentLevel + LevelOffset;
@@ -812,6 +814,7 @@ public class GameMaster : MonoBehaviour
                 HUDGroup.interactable = true;
             }
             AllowInGameInputOverride = true;
+            GameManager.instance.StartTheLevel();
         }
     }
 

@@ -1,0 +1,19 @@
+// Stand-in for the platform's Twitter share sheet plug-in (TwitterPost): a share completes at once
+using UnityEngine;
+
+public static class TwitterPost
+{
+	public enum TwitterReturn { None, Successful, Cancelled }
+
+	static TwitterReturn Result = TwitterReturn.None;
+
+	static TwitterPost() { EngineHost.OnReset += () => Result = TwitterReturn.None; }
+
+	public static void ShareOnTwitter( string message )
+	{
+		Debug.Log( "Twitter: shared \"" + message + "\"" );
+		Result = TwitterReturn.Successful;
+	}
+
+	public static TwitterReturn DidShare() { return Result; }
+}
