@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Xunit;
 
 // Each test starts the engine afresh with the game's scenes and a PlayerPrefs file of its own
 public abstract class Game : IDisposable
@@ -38,6 +39,58 @@ public abstract class Game : IDisposable
     {
         GameMaster.instance.StartGame(sceneIndex);
         EngineHost.Step();
+    }
+
+    // A level of the test's own, built after the game's scenes and started from the frontend's way in
+    protected static void PlayLevel(Action<Transform> build)
+    {
+        Vector3 focus = new Vector3(1.5f, 0, 1.5f);
+        EngineHost.RegisterScene("TestLevel", () =>
+        {
+            GameObject level = Scenes.Make("TestLevel");
+            level.AddComponent<LevelManager>().Theme = Scenes.Theme(level.transform);
+            build(level.transform);
+            FlyingMagnet magnet = Scenes.Magnet(focus);
+            Scenes.CameraRig(level, magnet.transform, focus);
+        });
+        Boot();
+        StartLevel(Scenes.LevelTwo + 1);
+    }
+
+    // Frames until the robot walks on its own after the magnet's drop
+    protected static PlayerScript Landed(string name = "Robot")
+    {
+        PlayerScript robot = Find<PlayerScript>(name);
+        for (int i = 0; i < 600 && robot.PlayerState != PlayerScript.State.Walking; i++)
+        {
+            EngineHost.Step();
+        }
+        Assert.Equal(PlayerScript.State.Walking, robot.PlayerState);
+        return robot;
+    }
+
+    // Frames until the condition holds, up to a limit in seconds; false if it never did
+    protected static bool Until(Func<bool> condition, float seconds)
+    {
+        for (int i = 0; i < seconds / EngineHost.FrameTime; i++)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            EngineHost.Step();
+        }
+        return condition();
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
+    {
+        Assert.True(Vector3.Distance(expected, actual) <= tolerance, "Expected " + expected + " but was " + actual);
+    }
+
+    protected static Vector2 ScreenPoint(Vector3 world)
+    {
+        return Camera.main.WorldToScreenPoint(world);
     }
 
     protected static T Find<T>(string name)
