@@ -88,9 +88,11 @@ public abstract class Game : IDisposable
         Assert.True(Vector3.Distance(expected, actual) <= tolerance, "Expected " + expected + " but was " + actual);
     }
 
-    protected static Vector2 ScreenPoint(Vector3 world)
+    // Where a point of the world is on the screen, moved by some pixels
+    protected static Vector2 ScreenPoint(Vector3 world, float dx = 0, float dy = 0)
     {
-        return Camera.main.WorldToScreenPoint(world);
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        return new Vector2(screen.x + dx, screen.y + dy);
     }
 
     protected static T Find<T>(string name)
