@@ -27,6 +27,7 @@ public static class Program
             {
                 break;
             }
+            Console.WriteLine("  " + Status());
         }
 
         PlayerPrefs.Save();
@@ -66,6 +67,19 @@ public static class Program
                 throw new ArgumentException("Unknown command: " + words[0]);
         }
         return true;
+    }
+
+    // The scene, the robot and the score after a command
+    static string Status()
+    {
+        string status = "[" + SceneManager.GetActiveScene().name + "]";
+        GameObject robot = EngineHost.Find("Robot");
+        if (robot != null)
+        {
+            PlayerScript player = robot.GetComponent<PlayerScript>();
+            status += " robot " + player.PlayerState + " at " + robot.transform.position + " facing " + robot.transform.forward;
+        }
+        return status + " score " + SaveLoad.instance.CurrentScore;
     }
 
     // Pixels, or the screen point of a named object
