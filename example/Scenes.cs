@@ -30,7 +30,10 @@ public static class Scenes
         {
             go.transform.SetParent(parent);
         }
+        // A scene holds its objects' local placing
         go.transform.localPosition = position;
+        go.transform.localRotation = Quaternion.identity;
+        go.transform.localScale = Vector3.one;
         return go;
     }
 
@@ -215,24 +218,25 @@ public static class Scenes
         return theme;
     }
 
-    // The main camera looking down on the level, with the game manager, input and vignette
+    // The camera rig looking down on the level: the game manager, input and motifs, with the main camera and its vignette under it
     public static GameManager CameraRig(GameObject level, Transform magnet, Vector3 focus)
     {
-        GameObject cam = Make("Main Camera");
+        GameObject rig = Make("CameraRig");
+        rig.transform.rotation = Quaternion.Euler(new Vector3(30, 45, 0));
+        rig.transform.position = focus - (rig.transform.forward * 15.0f);
+        GameObject cam = Make("Main Camera", rig.transform);
         cam.tag = "MainCamera";
-        cam.transform.rotation = Quaternion.Euler(new Vector3(30, 45, 0));
-        cam.transform.position = focus - (cam.transform.forward * 15.0f);
         Camera camera = cam.AddComponent<Camera>();
         camera.orthographic = true;
         camera.orthographicSize = 4;
-        cam.AddComponent<LevelInput>();
-        GameManager manager = cam.AddComponent<GameManager>();
+        rig.AddComponent<LevelInput>();
+        GameManager manager = rig.AddComponent<GameManager>();
         manager.LevelObj = level;
         manager.FlyingMagnet = magnet;
         GameObject vignette = Make("Vignette", cam.transform, new Vector3(0, 0, 1));
         vignette.AddComponent<VignetteController>();
         vignette.AddComponent<MeshRenderer>().sharedMaterial = level.GetComponent<LevelManager>().Theme.Shaders.Vignette;
-        MotifPlayer motif = cam.AddComponent<MotifPlayer>();
+        MotifPlayer motif = rig.AddComponent<MotifPlayer>();
         motif.SFXMofits = new AudioClip[] { new AudioClip("MotifA"), new AudioClip("MotifB") };
         return manager;
     }

@@ -148,5 +148,18 @@ public class LevelObject : MonoBehaviour
 
     public void ApplyTexture()
     {
+        if (AutoApplyMaterial)
+        {
+            ThemeDefinition theme = LevelManager.instance.Theme;
+            LevelObjectEffects effects = GetComponent<LevelObjectEffects>();
+            if (effects == null || !effects.ApplyEffect(theme))
+            {
+                MeshRenderer meshcomp = GetComponent<MeshRenderer>();
+                if (meshcomp != null)
+                {
+                    meshcomp.sharedMaterial = HasLightmaps ? theme.Shaders.TPageLightmapMat : theme.Shaders.TPageMat;
+                }
+            }
+        }
     }
 }

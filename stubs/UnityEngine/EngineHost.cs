@@ -218,7 +218,14 @@ namespace UnityEngine
 		internal static void Added( Component comp )
 		{
 			Components.Add( comp );
-			if ( Built == null && comp is MonoBehaviour && comp.gameObject.activeInHierarchy )
+			if ( Built != null )
+			{
+				if ( !Built.Contains( comp.gameObject ) )
+				{
+					Built.Add( comp.gameObject );
+				}
+			}
+			else if ( comp is MonoBehaviour && comp.gameObject.activeInHierarchy )
 			{
 				Awake( (MonoBehaviour)comp );
 			}
