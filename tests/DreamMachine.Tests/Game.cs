@@ -42,7 +42,7 @@ public abstract class Game : IDisposable
     }
 
     // A level of the test's own, built after the game's scenes and started from the frontend's way in
-    protected static void PlayLevel(Action<Transform> build)
+    protected static void PlayLevel(Action<Transform> build, bool boot = true)
     {
         Vector3 focus = new Vector3(1.5f, 0, 1.5f);
         EngineHost.RegisterScene("TestLevel", () =>
@@ -53,7 +53,10 @@ public abstract class Game : IDisposable
             FlyingMagnet magnet = Scenes.Magnet(focus);
             Scenes.CameraRig(level, magnet.transform, focus);
         });
-        Boot();
+        if (boot)
+        {
+            Boot();
+        }
         StartLevel(Scenes.LevelTwo + 1);
     }
 
