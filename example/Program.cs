@@ -9,6 +9,7 @@ public static class Program
     public static int Main()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        UnityEngine.Random.InitState(2017);
         Scenes.RegisterAll();
         SceneManager.LoadScene("Boot");
         EngineHost.Step();
@@ -30,7 +31,7 @@ public static class Program
             Console.WriteLine("  " + Status());
         }
 
-        PlayerPrefs.Save();
+        EngineHost.Quit();
         return 0;
     }
 

@@ -59,6 +59,23 @@ namespace UnityEngine
 			return found ?? Objects.Find( go => go.name == name );
 		}
 
+		// Where PlayerPrefs are saved and read back from
+		public static string PlayerPrefsPath
+		{
+			get { return PlayerPrefs.Path; }
+			set { PlayerPrefs.Path = value; }
+		}
+
+		// The application quits: OnApplicationQuit on every live MonoBehaviour, then PlayerPrefs are saved
+		public static void Quit()
+		{
+			foreach ( MonoBehaviour mb in Live() )
+			{
+				Invoke( mb, "OnApplicationQuit", null );
+			}
+			PlayerPrefs.Save();
+		}
+
 		public static void SetScreen( int width, int height ) { Screen.width = width; Screen.height = height; }
 
 		// One finger: down, drag and up, held between frames
@@ -592,7 +609,7 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get; internal set; }
-		public static float time { get; internal set; }
+		internal static float time { get; set; }
 		public static float realtimeSinceStartup { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 	}
@@ -618,7 +635,7 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	public enum KeyCode { None, Escape, Menu, Space, Return }
+	public enum KeyCode { None, Escape, Menu }
 
 	public static class Input
 	{

@@ -49,8 +49,8 @@ namespace UnityEngine
 		public void Normalize() { this = normalized; }
 
 		public static float Dot( Vector3 a, Vector3 b ) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-		public static Vector3 Cross( Vector3 a, Vector3 b ) { return new Vector3( a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x ); }
-		public static Vector3 Scale( Vector3 a, Vector3 b ) { return new Vector3( a.x * b.x, a.y * b.y, a.z * b.z ); }
+		internal static Vector3 Cross( Vector3 a, Vector3 b ) { return new Vector3( a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x ); }
+		internal static Vector3 Scale( Vector3 a, Vector3 b ) { return new Vector3( a.x * b.x, a.y * b.y, a.z * b.z ); }
 		public static float Distance( Vector3 a, Vector3 b ) { return ( a - b ).magnitude; }
 		public static float SqrMagnitude( Vector3 v ) { return v.sqrMagnitude; }
 
@@ -139,8 +139,6 @@ namespace UnityEngine
 			return AngleAxis( euler.y, Vector3.up ) * AngleAxis( euler.x, Vector3.right ) * AngleAxis( euler.z, Vector3.forward );
 		}
 
-		public static Quaternion Euler( float x, float y, float z ) { return Euler( new Vector3( x, y, z ) ); }
-
 		public Vector3 eulerAngles
 		{
 			get
@@ -180,9 +178,9 @@ namespace UnityEngine
 			return angle > 359.9995f ? 0f : angle;
 		}
 
-		public static Quaternion Inverse( Quaternion q ) { return new Quaternion( -q.x, -q.y, -q.z, q.w ); }
+		internal static Quaternion Inverse( Quaternion q ) { return new Quaternion( -q.x, -q.y, -q.z, q.w ); }
 
-		public static float Dot( Quaternion a, Quaternion b ) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+		internal static float Dot( Quaternion a, Quaternion b ) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
 		public static float Angle( Quaternion a, Quaternion b )
 		{
@@ -221,7 +219,7 @@ namespace UnityEngine
 			return new Quaternion( q.x / m, q.y / m, q.z / m, q.w / m );
 		}
 
-		public static Quaternion LookRotation( Vector3 forward, Vector3 up )
+		internal static Quaternion LookRotation( Vector3 forward, Vector3 up )
 		{
 			Vector3 f = forward.normalized;
 			Vector3 r = Vector3.Cross( up, f );
@@ -292,7 +290,7 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public const float Infinity = float.PositiveInfinity;
-		public const float Deg2Rad = PI / 180f;
+		internal const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
 
 		public static float Abs( float f ) { return Math.Abs( f ); }
@@ -300,8 +298,8 @@ namespace UnityEngine
 		public static int FloorToInt( float f ) { return (int)Math.Floor( f ); }
 		public static int CeilToInt( float f ) { return (int)Math.Ceiling( f ); }
 		public static float Atan2( float y, float x ) { return (float)Math.Atan2( y, x ); }
-		public static float Clamp( float value, float min, float max ) { return value < min ? min : ( value > max ? max : value ); }
-		public static float Clamp01( float value ) { return Clamp( value, 0f, 1f ); }
+		internal static float Clamp( float value, float min, float max ) { return value < min ? min : ( value > max ? max : value ); }
+		internal static float Clamp01( float value ) { return Clamp( value, 0f, 1f ); }
 		public static float Lerp( float a, float b, float t ) { return a + ( b - a ) * Clamp01( t ); }
 
 		public static float DeltaAngle( float current, float target )

@@ -16,8 +16,8 @@ namespace UnityEngine
 	{
 		public Vector3 point { get; internal set; }
 		public Vector3 normal { get; internal set; }
-		public float distance { get; internal set; }
-		public Collider collider { get; internal set; }
+		internal float distance { get; set; }
+		internal Collider collider { get; set; }
 		public Transform transform { get { return collider.transform; } }
 	}
 

@@ -16,8 +16,8 @@ namespace UnityEngine
 
 		static PlayerPrefs() { EngineHost.OnReset += () => { Values.Clear(); Loaded = false; }; }
 
-		// Where Save writes and the next read loads from (host side)
-		public static string Path
+		// Where Save writes and the next read loads from: EngineHost.PlayerPrefsPath
+		internal static string Path
 		{
 			get { return FilePath; }
 			set { FilePath = value; Values.Clear(); Loaded = false; }

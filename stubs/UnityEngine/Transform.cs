@@ -13,7 +13,7 @@ namespace UnityEngine
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localScale { get; set; } = Vector3.one;
 
-		public Transform root { get { return Parent == null ? this : Parent.root; } }
+		internal Transform root { get { return Parent == null ? this : Parent.root; } }
 		public int childCount { get { return Children.Count; } }
 		public Transform GetChild( int index ) { return Children[index]; }
 
@@ -29,7 +29,7 @@ namespace UnityEngine
 			set { localRotation = Parent == null ? value : Quaternion.Inverse( Parent.rotation ) * value; }
 		}
 
-		public Vector3 lossyScale
+		internal Vector3 lossyScale
 		{
 			get { return Parent == null ? localScale : Vector3.Scale( Parent.lossyScale, localScale ); }
 		}
@@ -91,7 +91,7 @@ namespace UnityEngine
 			return Parent == null ? local : Parent.TransformPoint( local );
 		}
 
-		public Vector3 InverseTransformPoint( Vector3 point )
+		internal Vector3 InverseTransformPoint( Vector3 point )
 		{
 			if ( Parent != null )
 			{
@@ -102,7 +102,7 @@ namespace UnityEngine
 		}
 
 		public Vector3 TransformDirection( Vector3 direction ) { return rotation * direction; }
-		public Vector3 InverseTransformDirection( Vector3 direction ) { return Quaternion.Inverse( rotation ) * direction; }
+		internal Vector3 InverseTransformDirection( Vector3 direction ) { return Quaternion.Inverse( rotation ) * direction; }
 
 		public void Rotate( Vector3 eulers ) { localRotation = localRotation * Quaternion.Euler( eulers ); }
 		public void Rotate( float x, float y, float z ) { Rotate( new Vector3( x, y, z ) ); }

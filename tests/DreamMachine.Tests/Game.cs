@@ -23,7 +23,7 @@ public abstract class Game : IDisposable
     protected static void Restart(string prefsFile)
     {
         EngineHost.Reset();
-        PlayerPrefs.Path = prefsFile;
+        EngineHost.PlayerPrefsPath = prefsFile;
         Scenes.RegisterAll();
     }
 
@@ -96,6 +96,20 @@ public abstract class Game : IDisposable
     {
         Vector3 screen = Camera.main.WorldToScreenPoint(world);
         return new Vector2(screen.x + dx, screen.y + dy);
+    }
+
+    // A finger round the cog from its right, under it, to its left: half a turn
+    protected static void TurnHalfRound(string cogName)
+    {
+        Vector3 cog = EngineHost.Find(cogName).transform.position;
+        EngineHost.TouchDown(ScreenPoint(cog, 30, 0));
+        EngineHost.Step();
+        EngineHost.TouchMove(ScreenPoint(cog, 0, -30));
+        EngineHost.Run(0.5f);
+        EngineHost.TouchMove(ScreenPoint(cog, -30, 0));
+        EngineHost.Run(0.5f);
+        EngineHost.TouchUp();
+        EngineHost.Run(1.0f);
     }
 
     protected static T Find<T>(string name)

@@ -39,19 +39,6 @@ public class ScreenTests : Game
         Assert.Equal(1, SaveLoad.instance.NumPlays);
     }
 
-    static void DragCogHalfRound()
-    {
-        Vector3 cog = EngineHost.Find("FrontendCog").transform.position;
-        EngineHost.TouchDown(ScreenPoint(cog, 30, 0));
-        EngineHost.Step();
-        EngineHost.TouchMove(ScreenPoint(cog, 0, -30));
-        EngineHost.Run(0.5f);
-        EngineHost.TouchMove(ScreenPoint(cog, -30, 0));
-        EngineHost.Run(0.5f);
-        EngineHost.TouchUp();
-        EngineHost.Run(1.0f);
-    }
-
     [Fact]
     public void TheFrontendClockStopsAtTheLevelsCompletedAndPlayStartsThatLevel()
     {
@@ -60,7 +47,7 @@ public class ScreenTests : Game
         GameMaster.instance.BackToFrontend();
         EngineHost.Step();
 
-        DragCogHalfRound();
+        TurnHalfRound("FrontendCog");
         Assert.Equal(36f, EngineHost.Find("FrontendCog").transform.localRotation.eulerAngles.y, 1);
         Assert.Equal(0.1f, Find<Animation>("Clock")["ClockAnim"].normalizedTime, 3);
 

@@ -41,16 +41,7 @@ public class TouchTests : Game
         Tap(ScreenPoint(robot.transform.position));
         Assert.Equal(-before, robot.transform.forward);
 
-        // Round the cog from its right, under it, to its left: half a turn, which lays the bridge
-        Vector3 cog = EngineHost.Find("Cog").transform.position;
-        EngineHost.TouchDown(ScreenPoint(cog, 30, 0));
-        EngineHost.Step();
-        EngineHost.TouchMove(ScreenPoint(cog, 0, -30));
-        EngineHost.Run(0.5f);
-        EngineHost.TouchMove(ScreenPoint(cog, -30, 0));
-        EngineHost.Run(0.5f);
-        EngineHost.TouchUp();
-        EngineHost.Run(1.0f);
+        TurnHalfRound("Cog");
         Assert.Equal(180f, EngineHost.Find("Cog").transform.localRotation.eulerAngles.y, 1);
         Near(new Vector3(2, 0, 3), EngineHost.Find("Bridge").transform.position);
         Assert.False(GameManager.instance.IsInteracting());
