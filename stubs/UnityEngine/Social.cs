@@ -31,8 +31,8 @@ namespace UnityEngine
 		class LocalUser : ILocalUser
 		{
 			public bool authenticated { get; set; }
-			public string userName { get { return authenticated ? "Lerpz" : ""; } }
-			public string id { get { return authenticated ? "1000" : "0"; } }
+			public string userName { get { return authenticated ? "Local Player" : ""; } }
+			public string id { get { return authenticated ? "1" : "0"; } }
 
 			public void Authenticate( Action<bool> callback )
 			{

@@ -200,7 +200,7 @@ public class ServiceTests : Game
 
         Assert.Contains("Reported score successfully", Log(() => SaveLoad.instance.AddPoints(60)));
         Assert.Equal(new[] { "ACHIEVEMENT_ID_1", "ACHIEVEMENT_ID_3" }, Achievements());
-        Assert.Equal("Lerpz", Leaderboards.instance.LocalUserName);
+        Assert.Equal("Local Player", Leaderboards.instance.LocalUserName);
         Assert.Contains("leaderboard screen would open", Log(Leaderboards.instance.ShowLeaderboards));
     }
 

@@ -203,4 +203,28 @@ public class WalkTests : Game
         Assert.True(Until(() => robot.PlayerState == PlayerScript.State.Dead, 6));
         Assert.True(robot.transform.position.z > 1);
     }
+
+    [Fact]
+    public void ARobotOutOfSightForThreeSecondsBringsUpTheCantMoveText()
+    {
+        PlayLevel(level =>
+        {
+            Row(level, 3);
+            Scenes.Robot(level, Vector3.zero);
+        });
+        Landed();
+        Transform rig = GameManager.instance.transform;
+        Quaternion view = rig.rotation;
+
+        // The camera looking up from under the level
+        rig.rotation = Quaternion.Euler(new Vector3(-30, 45, 0));
+        EngineHost.Run(2.9f);
+        Assert.Null(EngineHost.Find("InfoText(Clone)"));
+        EngineHost.Run(0.2f);
+        Assert.Equal("The robot is out of sight. Turn the level so you can see it!", Find<UnityEngine.UI.Text>("Message").text);
+
+        rig.rotation = view;
+        EngineHost.Run(0.1f);
+        Assert.Null(EngineHost.Find("InfoText(Clone)"));
+    }
 }
