@@ -71,8 +71,8 @@ public static class Scenes
         audio.SFXBegin = new AudioClip("UIBegin");
         Make("EventSystem", master.transform).AddComponent<EventSystem>();
 
-        gm.MixerSFXGroup = new AudioMixerGroup("SFX", mixer);
-        gm.MixerMusicGroup = new AudioMixerGroup("Music", mixer);
+        gm.MixerSFXGroup = new AudioMixerGroup("SFX");
+        gm.MixerMusicGroup = new AudioMixerGroup("Music");
         gm.LevelupMaterial = new Material("Levelup");
         gm.NumLevels = 2;
         gm.SavableLevels = new GameMaster.LevelInfo[]

@@ -49,12 +49,6 @@ namespace UnityEngine.Audio
 
 	public class AudioMixerGroup : Object
 	{
-		public AudioMixer audioMixer { get; private set; }
-
-		public AudioMixerGroup( string name, AudioMixer mixer )
-		{
-			this.name = name;
-			audioMixer = mixer;
-		}
+		public AudioMixerGroup( string name ) { this.name = name; }
 	}
 }

@@ -76,8 +76,6 @@ namespace UnityEngine
 			PlayerPrefs.Save();
 		}
 
-		public static void SetScreen( int width, int height ) { Screen.width = width; Screen.height = height; }
-
 		// One finger: down, drag and up, held between frames
 		public static void TouchDown( Vector2 position ) { Finger = new Touch { position = position, phase = TouchPhase.Began }; }
 		public static void TouchMove( Vector2 position ) { Finger = new Touch { position = position, phase = TouchPhase.Moved }; }
@@ -503,7 +501,7 @@ namespace UnityEngine
 			{
 				foreach ( FieldInfo field in t.GetFields( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
 				{
-					if ( engineType || ( ( field.IsPublic || field.IsDefined( typeof( SerializeField ) ) ) && !field.IsDefined( typeof( NonSerializedAttribute ) ) && !field.IsInitOnly ) )
+					if ( engineType || ( field.IsPublic && !field.IsDefined( typeof( NonSerializedAttribute ) ) && !field.IsInitOnly ) )
 					{
 						yield return field;
 					}
@@ -616,8 +614,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; internal set; } = 1280;
-		public static int height { get; internal set; } = 720;
+		public static int width { get { return 1280; } }
+		public static int height { get { return 720; } }
 	}
 
 	public static class Debug
@@ -627,7 +625,7 @@ namespace UnityEngine
 		public static void DrawLine( Vector3 start, Vector3 end, Color color ) { }
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Moved, Stationary, Ended }
 
 	public struct Touch
 	{

@@ -57,8 +57,6 @@ namespace UnityEngine
 			get { return ActiveSelf && !Destroyed && ( transform.parent == null || transform.parent.gameObject.activeInHierarchy ); }
 		}
 
-		public GameObject() : this( "New Game Object" ) { }
-
 		public GameObject( string name )
 		{
 			this.name = name;
@@ -204,8 +202,6 @@ namespace UnityEngine
 
 		public WaitForSeconds( float seconds ) { Seconds = seconds; }
 	}
-
-	public sealed class SerializeField : Attribute { }
 
 	public sealed class ExecuteInEditMode : Attribute { }
 
