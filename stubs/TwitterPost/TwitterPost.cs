@@ -15,5 +15,11 @@ public static class TwitterPost
 		Result = TwitterReturn.Successful;
 	}
 
-	public static TwitterReturn DidShare() { return Result; }
+	// Reports the last share's result once, then None until the next share
+	public static TwitterReturn DidShare()
+	{
+		TwitterReturn result = Result;
+		Result = TwitterReturn.None;
+		return result;
+	}
 }

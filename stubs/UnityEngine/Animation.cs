@@ -80,7 +80,7 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() { return States.ToArray().GetEnumerator(); }
 
-		// Playing states move by speed and stop at either end; speed 0 holds them in place
+		// Playing states move by speed and stop at either end, a forward play rewinding to the start; speed 0 holds them in place
 		internal override void Tick( float deltaTime )
 		{
 			foreach ( AnimationState state in States )
@@ -90,7 +90,7 @@ namespace UnityEngine
 					state.time += state.speed * deltaTime;
 					if ( state.time >= state.length && state.speed > 0 )
 					{
-						state.time = state.length;
+						state.time = 0;
 						state.Playing = false;
 					}
 					else if ( state.time <= 0 && state.speed < 0 )

@@ -109,6 +109,12 @@ public class BossTutorialTests : Game
         Assert.True(head.ExplodeParticle.isPlaying);
         EngineHost.Run(0.3f);
         Assert.True(head.Projectile.transform.position.x > 1.5f);
+
+        // The first explosion's animation has played out; the next shot's plays it again
+        Animation boom = head.ProjectileExplode.GetComponent<Animation>();
+        EngineHost.Run(0.3f);
+        Assert.False(boom.isPlaying);
+        Assert.True(Until(() => boom.IsPlaying("Boom"), 1));
     }
 
     [Fact]
@@ -189,14 +195,17 @@ public class BossTutorialTests : Game
         Assert.True(anim.IsPlaying("ShowFinger"));
         Assert.True(finger.GetBool("HoldDown"));
         Assert.Equal("Tap and hold to stop the robot", Find<Text>("Message").text);
+        EngineHost.Run(0.6f);
 
         step.DoAction(1);
         EngineHost.Step();
         Assert.True(anim.IsPlaying("HideFinger"));
         Assert.Null(EngineHost.Find("InfoText(Clone)"));
 
+        // The finger's show animation, played out at step 0, plays again
         step.DoAction(2);
         EngineHost.Step();
+        Assert.True(anim.IsPlaying("ShowFinger"));
         Assert.Equal("Press firmly to stop the robot", Find<Text>("Message").text);
         step.DoAction(3);
         EngineHost.Step();

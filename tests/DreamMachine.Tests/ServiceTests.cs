@@ -67,12 +67,20 @@ public class ServiceTests : Game
         Assert.Equal(65, SaveLoad.instance.CurrentScore);
 
         // The upgrade screen closing allows the next bonus: Twitter's this time
-        GameMaster.instance.HideUpgradeScreen();
         GameMaster.instance.ShowUpgradeScreen();
         GameMaster.instance.HideUpgradeScreen();
         social.TwitterShare("Again");
         EngineHost.Step();
         Assert.Equal(70, SaveLoad.instance.CurrentScore);
+
+        // Closing it again pays nothing without a new share
+        GameMaster.instance.ShowUpgradeScreen();
+        GameMaster.instance.HideUpgradeScreen();
+        EngineHost.Run(0.5f);
+        Assert.Equal(70, SaveLoad.instance.CurrentScore);
+        social.TwitterShare("Once more");
+        EngineHost.Step();
+        Assert.Equal(75, SaveLoad.instance.CurrentScore);
     }
 
     [Fact]
