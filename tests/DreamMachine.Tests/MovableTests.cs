@@ -18,20 +18,21 @@ public class MovableTests : Game
     {
         PlayLevel(level =>
         {
-            Movable(level, "Platform", MovableLevelObject.MovableType.Dragable, new Vector3(0, 2, 0));
+            Movable(level, "Platform", MovableLevelObject.MovableType.Dragable, new Vector3(0, 0, 2));
             Movable(level, "Turntable", MovableLevelObject.MovableType.Rotatable, new Vector3(0, 1, 0));
         });
         EngineHost.Step();
 
         MovableLevelObject platform = Find<MovableLevelObject>("Platform");
         platform.StartMove(new Vector3(100, 100, 0));
-        for (int y = 105; y <= 200; y += 5)
+        // Along z, the finger's sideways moves drive it
+        for (int x = 105; x <= 200; x += 5)
         {
-            platform.MoveObject(new Vector3(100, y, 0));
+            platform.MoveObject(new Vector3(x, 100, 0));
         }
         platform.StopMove();
         // Steps of 0.4 up to the first past the limit
-        Assert.Equal(2.4f, platform.transform.localPosition.y, 3);
+        Assert.Equal(2.4f, platform.transform.localPosition.z, 3);
         Assert.Equal(3f, platform.transform.localPosition.x);
 
         MovableLevelObject turntable = Find<MovableLevelObject>("Turntable");

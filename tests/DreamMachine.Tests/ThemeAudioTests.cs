@@ -118,8 +118,9 @@ public class ThemeAudioTests : Game
         {
             Scenes.Make("Handle", level).AddComponent<FadingAudio>().TheAudioClip = new AudioClip("Creak");
             EffectTrigger effects = Scenes.Make("Effects", level).AddComponent<EffectTrigger>();
-            effects.Particles = new[] { Scenes.Make("Sparks", effects.transform) };
+            effects.Particles = new[] { Scenes.Make("Smoke", effects.transform), Scenes.Make("Sparks", effects.transform) };
             effects.Particles[0].AddComponent<ParticleSystem>();
+            effects.Particles[1].AddComponent<ParticleSystem>();
             effects.Sounds = new[] { effects.gameObject.AddComponent<AudioSource>() };
         });
         AudioSource motif = GameManager.instance.GetComponent<AudioSource>();
@@ -144,9 +145,10 @@ public class ThemeAudioTests : Game
 
         EffectTrigger effects = Find<EffectTrigger>("Effects");
         Assert.False(Find<ParticleSystem>("Sparks").isPlaying);
-        effects.gameObject.SendMessage("TriggerEffect", "0");
+        effects.gameObject.SendMessage("TriggerEffect", "1");
         effects.gameObject.SendMessage("TriggerAudio", "0");
         Assert.True(Find<ParticleSystem>("Sparks").isPlaying);
+        Assert.False(Find<ParticleSystem>("Smoke").isPlaying);
         Assert.True(effects.Sounds[0].isPlaying);
     }
 }

@@ -86,7 +86,7 @@ public class MovableLevelObject : MonoBehaviour
                 else if (AllowMove.z != 0)
                 {
                     delta = new Vector3(0, 0, delta.x * MoveMapping);
-                    move = CheckPos(this.transform.localPosition.z, AllowMove.z, delta.x, MaxPos.z);
+                    move = CheckPos(this.transform.localPosition.z, AllowMove.z, delta.z, MaxPos.z);
                 }
 
                 if (move)

@@ -27,7 +27,7 @@ public class EffectTrigger : MonoBehaviour
     {
         if (index < Particles.Length)
         {
-            var particleSys = gameObject.GetComponentsInChildren<ParticleSystem>();
+            var particleSys = Particles[index].GetComponentsInChildren<ParticleSystem>();
             foreach (ParticleSystem part in particleSys)
             {
                 if (part)
