@@ -85,7 +85,7 @@ namespace UnityEngine
 		{
 			foreach ( AnimationState state in States )
 			{
-				if ( state.Playing && enabled && gameObject.activeInHierarchy )
+				if ( state.Playing && gameObject.activeInHierarchy )
 				{
 					state.time += state.speed * deltaTime;
 					if ( state.time >= state.length && state.speed > 0 )

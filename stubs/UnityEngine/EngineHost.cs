@@ -219,7 +219,7 @@ namespace UnityEngine
 			return live;
 		}
 
-		static bool Runs( MonoBehaviour mb ) { return !mb.Destroyed && mb.Awoken && mb.enabled && mb.gameObject.activeInHierarchy; }
+		static bool Runs( MonoBehaviour mb ) { return !mb.Destroyed && mb.Awoken && mb.gameObject.activeInHierarchy; }
 
 		internal static void Register( GameObject go )
 		{
@@ -633,7 +633,7 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 	}
 
-	public enum KeyCode { None, Escape, Menu }
+	public enum KeyCode { Escape, Menu }
 
 	public static class Input
 	{

@@ -18,7 +18,6 @@ namespace UnityEngine
 
 		public override bool Equals( object other ) { return other is Vector2 && this == (Vector2)other; }
 		public override int GetHashCode() { return HashCode.Combine( x, y ); }
-		public override string ToString() { return "(" + x.ToString( "F1" ) + ", " + y.ToString( "F1" ) + ")"; }
 	}
 
 	public struct Vector3
@@ -107,8 +106,6 @@ namespace UnityEngine
 		public static Vector3 operator -( Vector3 a, Vector3 b ) { return new Vector3( a.x - b.x, a.y - b.y, a.z - b.z ); }
 		public static Vector3 operator -( Vector3 a ) { return new Vector3( -a.x, -a.y, -a.z ); }
 		public static Vector3 operator *( Vector3 a, float d ) { return new Vector3( a.x * d, a.y * d, a.z * d ); }
-		public static Vector3 operator *( float d, Vector3 a ) { return a * d; }
-		public static Vector3 operator /( Vector3 a, float d ) { return new Vector3( a.x / d, a.y / d, a.z / d ); }
 		public static bool operator ==( Vector3 a, Vector3 b ) { return ( a - b ).sqrMagnitude < 1e-10f; }
 		public static bool operator !=( Vector3 a, Vector3 b ) { return !( a == b ); }
 
@@ -271,7 +268,6 @@ namespace UnityEngine
 			return v + t * q.w + Vector3.Cross( u, t );
 		}
 
-		public override string ToString() { return eulerAngles.ToString(); }
 	}
 
 	public struct Color
@@ -283,7 +279,6 @@ namespace UnityEngine
 
 		public static Color yellow { get { return new Color( 1f, 0.92156863f, 0.015686275f ); } }
 
-		public override string ToString() { return "RGBA(" + r.ToString( "F3" ) + ", " + g.ToString( "F3" ) + ", " + b.ToString( "F3" ) + ", " + a.ToString( "F3" ) + ")"; }
 	}
 
 	public static class Mathf

@@ -176,7 +176,6 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		public bool enabled = true;
 	}
 
 	public class MonoBehaviour : Behaviour

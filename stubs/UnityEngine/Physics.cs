@@ -43,7 +43,6 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled = true;
 		public bool isTrigger;
 	}
 
@@ -137,7 +136,7 @@ namespace UnityEngine
 			{
 				float distance;
 				Vector3 normal;
-				if ( box.enabled && ( layerMask & ( 1 << box.gameObject.layer ) ) != 0 && box.Intersect( origin, direction, out distance, out normal ) && distance <= best )
+				if ( ( layerMask & ( 1 << box.gameObject.layer ) ) != 0 && box.Intersect( origin, direction, out distance, out normal ) && distance <= best )
 				{
 					best = distance;
 					found = true;
@@ -154,14 +153,14 @@ namespace UnityEngine
 		public float orthographicSize = 5f;
 		public float fieldOfView = 60f;
 
-		// The first enabled camera tagged MainCamera
+		// The first camera tagged MainCamera
 		public static Camera main
 		{
 			get
 			{
 				foreach ( Camera cam in EngineHost.All<Camera>() )
 				{
-					if ( cam.enabled && cam.tag == "MainCamera" )
+					if ( cam.tag == "MainCamera" )
 					{
 						return cam;
 					}

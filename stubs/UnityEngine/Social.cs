@@ -20,7 +20,6 @@ namespace UnityEngine.SocialPlatforms
 	public interface IAchievement
 	{
 		string id { get; }
-		double percentCompleted { get; }
 	}
 }
 
@@ -44,7 +43,6 @@ namespace UnityEngine
 		class Achievement : IAchievement
 		{
 			public string id { get; set; }
-			public double percentCompleted { get; set; }
 		}
 
 		static LocalUser User = new LocalUser();
@@ -73,7 +71,7 @@ namespace UnityEngine
 			bool ok = User.authenticated;
 			if ( ok )
 			{
-				Achievements[achievementID] = new Achievement { id = achievementID, percentCompleted = progress };
+				Achievements[achievementID] = new Achievement { id = achievementID };
 			}
 			callback( ok );
 		}

@@ -32,26 +32,6 @@ public class ProgressTests : Game
     }
 
     [Fact]
-    public void OnlyABetterTimeEarnsMoreTimePoints()
-    {
-        Boot();
-        StartLevel(Scenes.LevelTwo);
-        CompleteLevel(20.5f);
-
-        GameManager slower = CompleteLevel(25.5f);
-        Assert.Equal(1, slower.AwardPoints);
-        Assert.Equal(20.5f, slower.PreviousCompleteTime, 2);
-        Assert.Equal(20.5f, SaveLoad.instance.BestTimes[1], 2);
-        Assert.False(GameMaster.instance.PendingUpgrade);
-
-        // 82 points for 10.5 s against 65 for the old best
-        GameManager faster = CompleteLevel(10.5f);
-        Assert.Equal(1 + 17, faster.AwardPoints);
-        Assert.Equal(10.5f, SaveLoad.instance.BestTimes[1], 2);
-        Assert.Equal(66 + 1 + 18, SaveLoad.instance.CurrentScore);
-    }
-
-    [Fact]
     public void TheFirstLevelIsNotScored()
     {
         Boot();

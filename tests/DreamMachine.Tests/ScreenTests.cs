@@ -174,7 +174,7 @@ public class ScreenTests : Game
     }
 
     [Fact]
-    public void TheResultsDescriptionComparesWithTheBestTimeAndItsButtonsGoOn()
+    public void OnlyABetterTimeEarnsMoreTimePointsAndTheResultsCompareItWithTheBestTime()
     {
         Boot();
         StartLevel(Scenes.LevelTwo);
@@ -184,12 +184,20 @@ public class ScreenTests : Game
         Assert.Equal("Level2", Scene);
 
         FinishLevelTwo(25.5f);
+        Assert.Equal(1, GameManager.instance.AwardPoints);
+        Assert.Equal(20.5f, GameManager.instance.PreviousCompleteTime, 2);
+        Assert.Equal(20.5f, SaveLoad.instance.BestTimes[1], 2);
+        Assert.False(GameMaster.instance.PendingUpgrade);
         Assert.Equal("Slower than your best by 5 seconds", Text("Description"));
         Assert.Equal("Next upgrade at 150 points", Text("NextUpgrade"));
         Find<UIResultsController>("ResultsScreen(Clone)").Restart();
         EngineHost.Step();
 
+        // 67 points for 19.5 s against 65 for the old best
         FinishLevelTwo(19.5f);
+        Assert.Equal(1 + 2, GameManager.instance.AwardPoints);
+        Assert.Equal(19.5f, SaveLoad.instance.BestTimes[1], 2);
+        Assert.Equal(66 + 1 + 3, SaveLoad.instance.CurrentScore);
         Assert.Equal("Faster than your best by 1 second!", Text("Description"));
         Assert.Equal("0:19", Text("CurrentTime"));
         Assert.Equal("0:20", Text("BestTime"));

@@ -172,7 +172,7 @@ public class ServiceTests : Game
     }
 
     [Fact]
-    public void AnAdIsCachedAheadAndShownOnlyOnceItsSeparationTimeHasPassed()
+    public void AnAdIsCachedAndShownOnlyWhenAdsAreEnabledAndItsSeparationTimeHasPassed()
     {
         Boot();
         AdsInterface ads = AdsInterface.instance;

@@ -152,24 +152,22 @@ public class WalkTests : Game
         Assert.Equal(3.0f, robot.transform.position.x, 3);
     }
 
-    static void Spikes(Transform level, Vector3 position)
+    // A row of three blocks with spikes on the last, the robot on the first
+    static void SpikedRow(Transform level)
     {
-        GameObject kill = Scenes.Make("Spikes", level, position + new Vector3(0, 0.5f, 0));
+        Row(level, 3);
+        GameObject kill = Scenes.Make("Spikes", level, new Vector3(0, 0.5f, 2));
         BoxCollider box = kill.AddComponent<BoxCollider>();
         box.isTrigger = true;
         box.size = new Vector3(0.8f, 0.8f, 0.8f);
         kill.AddComponent<KillLevelObject>();
+        Scenes.Robot(level, Vector3.zero);
     }
 
     [Fact]
     public void AKillObjectKillsTheRobotAndTheLevelReloads()
     {
-        PlayLevel(level =>
-        {
-            Row(level, 3);
-            Spikes(level, new Vector3(0, 0, 2));
-            Scenes.Robot(level, Vector3.zero);
-        });
+        PlayLevel(SpikedRow);
         PlayerScript robot = Landed();
 
         Assert.True(Until(() => robot.PlayerState == PlayerScript.State.Dead, 4));
@@ -184,12 +182,7 @@ public class WalkTests : Game
     [Fact]
     public void AShieldSavesTheRobotOnce()
     {
-        PlayLevel(level =>
-        {
-            Row(level, 3);
-            Spikes(level, new Vector3(0, 0, 2));
-            Scenes.Robot(level, Vector3.zero);
-        });
+        PlayLevel(SpikedRow);
         // Enough points for the speed and the shield upgrades, read as the level loads
         SaveLoad.instance.AddPoints(150);
         GameMaster.instance.ReloadCurrentScene();
