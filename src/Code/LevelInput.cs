@@ -157,7 +157,7 @@ public class LevelInput : MonoBehaviour
 					PressedDown = true;
 					HandleHitObjectDown( t.position );
 				}
-				else if ( t.phase == TouchPhase.Ended )
+				else if ( t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled )
 				{
 					if ( InteractObject != null )
 					{

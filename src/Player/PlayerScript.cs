@@ -356,7 +356,7 @@ public class PlayerScript : MonoBehaviour
         // Shadow Fading
         GameMaster gm = GameMaster.instance;
 
-        if (ShadowFadeTimer > 0f)
+        if (ShadowFadeTimer > 0f && ShadowMaterial)
         {
             ShadowFadeTimer -= Time.deltaTime;
 
@@ -664,7 +664,7 @@ public class PlayerScript : MonoBehaviour
                             ForwardDir = PotentialDir;
 
                             // Get the amount we need to rotate
-                            float Angle = Vector3.Angle(transform.forward, ForwardDir);
+                            float Angle = Vector3.SignedAngle(transform.forward, ForwardDir, Vector3.up);
                             transform.Rotate(new Vector3(0f, Angle, 0f));
 
                             TargetPosFound = true;

@@ -34,7 +34,7 @@ public class LiftLevelObject : MonoBehaviour
 
     public void StartLift(bool playerTriggered)
     {
-        if (OneShot && TriggeredCount > 0)
+        if (OneShot && TriggeredCount > 0 && playerTriggered)
             return;
 
         //play lift sfx
@@ -53,7 +53,7 @@ public class LiftLevelObject : MonoBehaviour
 
         if (playerTriggered && Returning)
         {
-            ReturnTimer = ReturnTime + MoveSpeed;
+            ReturnTimer = ReturnTime + 1f / MoveSpeed;
         }
 
         TriggeredCount++;

@@ -92,6 +92,7 @@ public class TriggerLevelObject : MonoBehaviour {
         if (IsOnButton(player))
         {
             CharacterReachCounter--;
+            ActivateCounter--;
 
             switch (Type)
             {

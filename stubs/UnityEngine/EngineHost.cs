@@ -337,6 +337,11 @@ namespace UnityEngine
 			return co;
 		}
 
+		internal static void StopCoroutines( MonoBehaviour owner )
+		{
+			Routines.RemoveAll( co => co.Owner == owner );
+		}
+
 		static bool Advance( Coroutine co )
 		{
 			if ( !co.Routine.MoveNext() )
@@ -357,7 +362,7 @@ namespace UnityEngine
 			foreach ( Coroutine co in Routines.ToArray() )
 			{
 				bool ready;
-				if ( co.Owner.Destroyed )
+				if ( co.Owner.Destroyed || !Routines.Contains( co ) )
 				{
 					Routines.Remove( co );
 					continue;
@@ -625,7 +630,7 @@ namespace UnityEngine
 		public static void DrawLine( Vector3 start, Vector3 end, Color color ) { }
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended }
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
 	public struct Touch
 	{

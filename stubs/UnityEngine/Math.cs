@@ -64,6 +64,12 @@ namespace UnityEngine
 			return (float)Math.Acos( dot ) * Mathf.Rad2Deg;
 		}
 
+		// Negative when the turn from one to the other goes the other way round the axis
+		public static float SignedAngle( Vector3 from, Vector3 to, Vector3 axis )
+		{
+			return Dot( axis, Cross( from, to ) ) < 0 ? -Angle( from, to ) : Angle( from, to );
+		}
+
 		public static Vector3 Lerp( Vector3 a, Vector3 b, float t )
 		{
 			t = Mathf.Clamp01( t );

@@ -184,6 +184,7 @@ namespace UnityEngine
 		internal bool Started;
 
 		public Coroutine StartCoroutine( IEnumerator routine ) { return EngineHost.StartCoroutine( this, routine ); }
+		public void StopAllCoroutines() { EngineHost.StopCoroutines( this ); }
 	}
 
 	public sealed class Coroutine

@@ -18,7 +18,8 @@ public class MovableTests : Game
     {
         PlayLevel(level =>
         {
-            Movable(level, "Platform", MovableLevelObject.MovableType.Dragable, new Vector3(0, 0, 2));
+            // On rails a step along
+            Movable(Scenes.Make("Rails", level, new Vector3(0, 0, 1)).transform, "Platform", MovableLevelObject.MovableType.Dragable, new Vector3(0, 0, 2));
             Movable(level, "Turntable", MovableLevelObject.MovableType.Rotatable, new Vector3(0, 1, 0));
         });
         EngineHost.Step();
@@ -39,11 +40,12 @@ public class MovableTests : Game
         Vector3 centre = Camera.main.WorldToScreenPoint(turntable.transform.position);
         turntable.StartMove(new Vector3(centre.x + 50, centre.y, 0));
         // A finger 60 degrees round from where it started
-        turntable.MoveObject(new Vector3(centre.x + 25, centre.y + 43.3f, 0));
-        Assert.Equal(300f, turntable.transform.localRotation.eulerAngles.y, 0);
+        turntable.MoveObject(new Vector3(centre.x + 25, centre.y - 43.3f, 0));
+        Assert.Equal(60f, turntable.transform.localRotation.eulerAngles.y, 0);
         turntable.StopMove();
         EngineHost.Run(1.0f);
-        Assert.Equal(270f, turntable.transform.localRotation.eulerAngles.y, 1);
+        Assert.Equal(90f, turntable.transform.localRotation.eulerAngles.y, 1);
+        Assert.False(turntable.Moving());
     }
 
     // A unit cube: two triangles a face, each vertex with its face's normal

@@ -89,7 +89,7 @@ public class ScreenTests : Game
     }
 
     [Fact]
-    public void ASavableLevelWaitsForItsIntroAndTheTimerStartsWhenTheRobotLands()
+    public void ASavableLevelWaitsForItsIntroOnceAndTheTimerStartsWhenTheRobotLands()
     {
         Boot();
         StartLevel(Scenes.LevelTwo);
@@ -106,6 +106,12 @@ public class ScreenTests : Game
         EngineHost.Run(5.0f);
         GameManager.instance.CaptureLevelTimer();
         Assert.Equal(5.0f, GameManager.instance.LevelCompleteTime, 1);
+
+        // Played again, the level starts at once
+        GameMaster.instance.ReloadCurrentScene();
+        EngineHost.Step();
+        Assert.Null(EngineHost.Find("IntroScreen(Clone)"));
+        Assert.Equal(PlayerScript.State.WaitingForMagnet, Find<PlayerScript>("Robot").PlayerState);
     }
 
     [Fact]
@@ -138,6 +144,8 @@ public class ScreenTests : Game
 
     static void FinishLevelTwo(float seconds)
     {
+        GameMaster.instance.HideIntroScreen();
+        Landed();
         GameManager.instance.StartLevelTimer();
         EngineHost.Run(seconds);
         GameManager.instance.CaptureLevelTimer();
@@ -150,6 +158,8 @@ public class ScreenTests : Game
     {
         Boot();
         StartLevel(Scenes.LevelTwo);
+        // A level may have no vignette to fade with
+        GameManager.instance.Vignette = null;
         FinishLevelTwo(20.5f);
 
         Assert.Equal("0:20", Text("CurrentTime"));
@@ -286,7 +296,7 @@ public class ScreenTests : Game
         Image timer = Find<Image>("Timer");
         Assert.True(timer.gameObject.activeInHierarchy);
 
-        GameManager.instance.StartLevelTimer();
+        Landed();
         EngineHost.Run(10.25f);
         Assert.Equal(0.5f, timer.fillAmount, 2);
         EngineHost.Run(15f);

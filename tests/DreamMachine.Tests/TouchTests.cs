@@ -86,14 +86,14 @@ public class TouchTests : Game
         return handle;
     }
 
-    static void DragRight(string name)
+    static void Drag(string name, int step = 10)
     {
         Vector3 handle = EngineHost.Find(name).transform.position;
         EngineHost.TouchDown(ScreenPoint(handle));
         EngineHost.Step();
         for (int i = 1; i <= 10; i++)
         {
-            EngineHost.TouchMove(ScreenPoint(handle, 10 * i, 0));
+            EngineHost.TouchMove(ScreenPoint(handle, step * i, 0));
             EngineHost.Step();
         }
         EngineHost.TouchUp();
@@ -101,22 +101,29 @@ public class TouchTests : Game
     }
 
     [Fact]
-    public void ALeverFollowsADragAndAPumpCountsItsStrokes()
+    public void ALeverFollowsADragEitherWayAndAPumpCountsItsStrokes()
     {
         PlayLevel(level =>
         {
             Scenes.Block(level, Vector3.zero);
             Handle(level, "Lever", InteractLevelObject.MovableType.Lever, new Vector3(3, 0, 0));
+            // Turned the other way, and with no handle sound
+            InteractLevelObject backLever = Handle(level, "BackLever", InteractLevelObject.MovableType.Lever, new Vector3(-3, 0, 0));
+            backLever.MaxRotation = -90;
+            backLever.SFXTurnHandle = null;
             Handle(level, "Pump", InteractLevelObject.MovableType.Pump, new Vector3(0, 0, 3));
             Scenes.Robot(level, Vector3.zero);
         });
         Landed();
 
-        DragRight("Lever");
+        Drag("Lever");
         Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, EngineHost.Find("Lever").transform.localRotation), 1);
         Assert.Equal(1f, Find<Animation>("LeverGate")["LeverGateAnim"].normalizedTime, 3);
+        Drag("BackLever", -10);
+        Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, EngineHost.Find("BackLever").transform.localRotation), 1);
+        Assert.Equal(1f, Find<Animation>("BackLeverGate")["BackLeverGateAnim"].normalizedTime, 3);
 
-        DragRight("Pump");
+        Drag("Pump");
         InteractLevelObject pump = Find<InteractLevelObject>("Pump");
         Assert.Equal(1, pump.PumpCount);
         Assert.True(Find<Animation>("PumpGate")["PumpGateAnim"].normalizedTime > 0.9f);
@@ -138,10 +145,10 @@ public class TouchTests : Game
         });
         Landed();
 
-        DragRight("Lever");
+        Drag("Lever");
         // 0.1 of a turn is the whole of the action
         Assert.Equal(36f, Quaternion.Angle(Quaternion.identity, EngineHost.Find("Lever").transform.localRotation), 0);
-        DragRight("Lever");
+        Drag("Lever");
         Assert.Equal(36f, Quaternion.Angle(Quaternion.identity, EngineHost.Find("Lever").transform.localRotation), 0);
     }
 

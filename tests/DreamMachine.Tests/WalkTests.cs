@@ -21,6 +21,8 @@ public class WalkTests : Game
         Boot();
         StartLevel(Scenes.LevelOne);
         GameMaster.instance.HideIntroScreen();
+        // A level may have no vignette to fade with
+        GameManager.instance.Vignette = null;
         // The bridge is down, as the cog would leave it
         Find<ActionLevelObject>("BridgePivot").SetProgress(0.5f);
         PlayerScript robot = Find<PlayerScript>("Robot");
@@ -61,12 +63,18 @@ public class WalkTests : Game
     }
 
     [Fact]
-    public void ALiftCarriesTheRobotUp()
+    public void ALiftCarriesTheRobotUpAndReturnsOnceItsWaitIsOver()
     {
         PlayLevel(level =>
         {
             Row(level, 2);
-            Scenes.Block(level, new Vector3(0, 0, 2), "Lift").gameObject.AddComponent<LiftLevelObject>().LiftHeight = 2;
+            LiftLevelObject slowLift = Scenes.Block(level, new Vector3(0, 0, 2), "Lift").gameObject.AddComponent<LiftLevelObject>();
+            slowLift.LiftHeight = 2;
+            // Four seconds up, one at the top, and only the robot's ride counts as its one shot
+            slowLift.MoveSpeed = 0.25f;
+            slowLift.ReturnTime = 1;
+            slowLift.Returning = true;
+            slowLift.OneShot = true;
             Scenes.Block(level, new Vector3(0, 2, 3));
             Scenes.Robot(level, Vector3.zero);
         });
@@ -74,11 +82,35 @@ public class WalkTests : Game
         LiftLevelObject lift = Find<LiftLevelObject>("Lift");
 
         Assert.True(Until(() => lift.IsMoving(), 4));
-        Assert.True(Until(() => !lift.IsMoving(), 3));
+        Assert.True(Until(() => !lift.IsMoving(), 5));
         Near(new Vector3(0, 2, 2), lift.transform.position);
         Near(new Vector3(0, 2.5f, 2), robot.transform.position);
         Assert.True(Until(() => robot.transform.position.z > 2.5f, 2));
         Assert.Equal(2.5f, robot.transform.position.y, 3);
+        Assert.True(Until(() => lift.IsMoving(), 1));
+        Assert.True(Until(() => !lift.IsMoving(), 5));
+        Near(new Vector3(0, 0, 2), lift.transform.position);
+    }
+
+    [Fact]
+    public void AConveyorTurnsTheRobotTheWayItCarriesIt()
+    {
+        PlayLevel(level =>
+        {
+            Row(level, 2);
+            // Its belt runs to the robot's left
+            LevelObject conveyor = Scenes.Block(level, new Vector3(0, 0, 2), "Conveyor");
+            conveyor.IsConveyor = true;
+            conveyor.transform.localRotation = Quaternion.Euler(new Vector3(0, 90, 0));
+            Scenes.Block(level, new Vector3(-1, 0, 2));
+            Scenes.Block(level, new Vector3(-2, 0, 2));
+            // A robot with no shadow to fade
+            Scenes.Robot(level, Vector3.zero).Shadow = null;
+        });
+        PlayerScript robot = Landed();
+
+        Assert.True(Until(() => robot.transform.position.x < -0.5f, 4));
+        Assert.Equal(West, robot.transform.forward);
     }
 
     [Fact]

@@ -67,8 +67,8 @@ public class ActionLevelObject : MonoBehaviour
                         anim.clip = anim.GetClip(Animations[0]);
                     }
                 }
+                anim.playAutomatically = false;
             }
-            anim.playAutomatically = false;
         }
 
         StartRotation = transform.localRotation.eulerAngles;
@@ -390,6 +390,10 @@ public class ActionLevelObject : MonoBehaviour
                         IsDoingAction = false;
                     }
                 }
+            }
+            else
+            {
+                IsDoingAction = false;
             }
         }
     }

@@ -136,6 +136,7 @@ public class GameManager : MonoBehaviour {
 			CurrentCameraTarget = trans;
 			CameraTransitionDuration = transDuration;
 			TargetCameraPos = CurrentCameraTarget.position + (-StartCameraDir*CameraDist); 
+			StopAllCoroutines();
 			StartCoroutine(CameraTransition());
 		}
 	}
@@ -145,6 +146,7 @@ public class GameManager : MonoBehaviour {
 		CameraTransitionDuration = transDuration;
 	
 		TargetCameraPos = transform.position + offset;
+		StopAllCoroutines();
 		StartCoroutine(CameraTransition());
 	}
 
@@ -267,7 +269,10 @@ public class GameManager : MonoBehaviour {
 	}
 
 	public void FadeAndLoadNextLevel() {
-		Vignette.FadeToBlack();
+		if(Vignette)
+		{
+			Vignette.FadeToBlack();
+		}
 		QueueLoadNextLevelTimer = 1.0f;
 	}
 

@@ -234,11 +234,11 @@ public class InteractLevelObject : MonoBehaviour
 				//play sound of handle turning
 				float TurnSpeed = Mathf.Abs((AngVelocity + PrevVelocity) * 0.5f);
 
-				if(TurnSpeed > 0)
+				if(TurnSpeed > 0 && SFXTurnHandle)
 				{
 					SFXTurnHandle.PlaySound();
 				}
-				else
+				else if(SFXTurnHandle)
 				{
 					SFXTurnHandle.StopSound();
 				}
@@ -353,7 +353,7 @@ public class InteractLevelObject : MonoBehaviour
 
 					if(MaxRotation < 0)
 					{
-						NormaliseMult = -1;
+						NormaliseMult = -NormaliseMult;
 					}
 				}
 
@@ -446,7 +446,10 @@ public class InteractLevelObject : MonoBehaviour
 				if(HasCompleted)
 				{
 					LoopSFX.Stop();
-					SFXTurnHandle.StopSound();
+					if(SFXTurnHandle)
+					{
+						SFXTurnHandle.StopSound();
+					}
 				}
 
 				PrevVelocity = AngVelocity;
@@ -456,7 +459,10 @@ public class InteractLevelObject : MonoBehaviour
 		{
 			//stop sound
 			LoopSFX.Pause();
-			SFXTurnHandle.StopSound();
+			if(SFXTurnHandle)
+			{
+				SFXTurnHandle.StopSound();
+			}
 		}
 	}
 

@@ -107,7 +107,8 @@ public class MovableLevelObject : MonoBehaviour
     {
         IsMoving = false;
         IsSettling = true;
-        StartEuler = RotateObject.localRotation.eulerAngles;
+        if (RotateObject)
+            StartEuler = RotateObject.localRotation.eulerAngles;
     }
 
     private bool CheckPos(float pos, float allow, float delta, float max)
@@ -133,7 +134,7 @@ public class MovableLevelObject : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        OriginalPos = this.transform.position;
+        OriginalPos = this.transform.localPosition;
         MaxPos = OriginalPos + AllowMove;
     }
 
@@ -169,7 +170,7 @@ public class MovableLevelObject : MonoBehaviour
                     delta *= SettlingSpeed * Time.deltaTime;
                 }
 
-                if (delta == 0)
+                if (Mathf.Abs(delta) < 0.01f)
                 {
                     Settle();
                 }

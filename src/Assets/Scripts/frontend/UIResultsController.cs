@@ -42,7 +42,10 @@ public class UIResultsController : MonoBehaviour
         }
         if (GameManager.instance)
         {
-            GameManager.instance.Vignette.FadeToWash();
+            if (GameManager.instance.Vignette)
+            {
+                GameManager.instance.Vignette.FadeToWash();
+            }
             float time = GameManager.instance.LevelCompleteTime;
             float best = GameManager.instance.PreviousCompleteTime;
             CurrentTime.text = HelperFunctions.ComposeTimeString(time);

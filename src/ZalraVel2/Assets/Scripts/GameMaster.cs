@@ -408,7 +408,7 @@ public class GameMaster : MonoBehaviour
             // Reset level savepoint if this is a new level
             int LevelIndex = CurrentLevel + LevelOffset;
             Debug.Log("Level Index loaded: " + LevelIndex);
-            if (CurrentLevelSaveIndex != LevelIndex)
+            if (CurrentLevelSaveIndex == -1 || SavableLevels[CurrentLevelSaveIndex].Index != LevelIndex)
             {
                 CurrentLevelSaveIndex = -1;
                 for (int i=0; i<SavableLevels.Length; i++)
