@@ -101,7 +101,7 @@ public class PlayerScript : MonoBehaviour
     private bool SlopeTransition = false;
     private bool SlopeTransitionReversed = false;
     private bool IsOnConveyor = false;
-    private bool ForceReEvalate = false;
+    private bool ForceReEvaluate = false;
     
     private Vector3 TeleportPos;
     private Quaternion TeleportRot;
@@ -512,7 +512,7 @@ public class PlayerScript : MonoBehaviour
 
         if (PlayerState == State.Walking)
         {
-            if (Moving > 0f && !ForceReEvalate)
+            if (Moving > 0f && !ForceReEvaluate)
             {
                 Moving -= MoveDistance;
 

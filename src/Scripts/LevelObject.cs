@@ -92,7 +92,7 @@ public class LevelObject : MonoBehaviour
                     Vector3 normal = normals[idx];
                     normal = transform.TransformDirection(normal);
 
-                    bool remove = true;
+                    bool keep = true;
 
                     if (OverrideInteralFaceRemoval)
                     {
@@ -112,7 +112,7 @@ public class LevelObject : MonoBehaviour
                                 {
                                     if (ForceRemoveInternalFaces)
                                     {
-                                        remove = false;
+                                        keep = false;
                                     }
                                     else
                                     {
@@ -121,11 +121,11 @@ public class LevelObject : MonoBehaviour
                                         //if Im a normal LevelObject and the hit object isnt moveable & doesnt have a custom mesh, we know theres a face
                                         if (lo.OriginalMesh != null && lo.IsSlope == false)
                                         {
-                                            remove = false;
+                                            keep = false;
                                         }
                                         if (IsMovable != lo.IsMovable)
                                         {
-                                            remove = true;
+                                            keep = true;
                                         }
                                     }
                                 }
@@ -133,7 +133,7 @@ public class LevelObject : MonoBehaviour
                         }
                     }
 
-                    if (remove)
+                    if (keep)
                     {
                         newTris.Add(tris[i]);
                         newTris.Add(tris[i + 1]);

@@ -301,7 +301,7 @@ public class TriggerLevelObject : MonoBehaviour {
                             }
                         }
 
-                        if (GameMaster.instance && GameMaster.instance.IsCurrentlLevelSavable())
+                        if (GameMaster.instance && GameMaster.instance.IsCurrentLevelSavable())
                         {
                             GameManager.instance.CaptureLevelTimer();
                             GameMaster.instance.ShowResultsScreen();

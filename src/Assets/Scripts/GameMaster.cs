@@ -486,7 +486,7 @@ public class GameMaster : MonoBehaviour
     }
 
     // =============================================================================
-    public bool IsCurrentlLevelSavable()
+    public bool IsCurrentLevelSavable()
     {
         if (CurrentLevelSaveIndex == 0)
         {

@@ -283,7 +283,7 @@ public class SequenceLogic : MonoBehaviour {
 
 
 	public void EndSequenceResults() {
-		if(GameMaster.instance && GameMaster.instance.IsCurrentlLevelSavable()){
+		if(GameMaster.instance && GameMaster.instance.IsCurrentLevelSavable()){
 			GameMaster.instance.ShowResultsScreen();
 		}
 	}

@@ -320,7 +320,7 @@ public class FlyingMagnet : MonoBehaviour {
 
 							Anim.SetInteger("AnimState", 0); 
 
-							if(GameMaster.instance && GameMaster.instance.IsCurrentlLevelSavable())
+							if(GameMaster.instance && GameMaster.instance.IsCurrentLevelSavable())
 							{
 								GameMaster.instance.ShowResultsScreen();
 							}
@@ -336,7 +336,7 @@ public class FlyingMagnet : MonoBehaviour {
 				{
 					//tell game master to go to next scene
 
-					if(GameMaster.instance && !GameMaster.instance.IsCurrentlLevelSavable())
+					if(GameMaster.instance && !GameMaster.instance.IsCurrentLevelSavable())
 					{
 						GameManager.instance.FadeAndLoadNextLevel();
 					}

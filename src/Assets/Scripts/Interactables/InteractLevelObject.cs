@@ -601,7 +601,7 @@ public class InteractLevelObject : MonoBehaviour
 		IsSettling = false;
 	}
 
-	int GetQuatrant(Vector3 diff, bool clockwise)
+	int GetQuadrant(Vector3 diff, bool clockwise)
 	{
 		int Quad = 0;
 
