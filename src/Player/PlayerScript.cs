@@ -758,8 +758,7 @@ public class PlayerScript : MonoBehaviour
     {
         RaycastHit hit;
 
-        Vector3 MoveTestPos = pos;
-        Vector3 ScreenPos = Camera.main.WorldToScreenPoint(MoveTestPos);
+        Vector3 ScreenPos = Camera.main.WorldToScreenPoint(pos);
         Ray ray = Camera.main.ScreenPointToRay(ScreenPos);
 
         GameObject HitObject = null;

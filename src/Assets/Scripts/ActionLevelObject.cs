@@ -312,7 +312,7 @@ public class ActionLevelObject : MonoBehaviour
                 float completeFactor = 1.0f;
                 if (SaveLoad.instance)
                 {
-                    completeFactor = SaveLoad.instance.LevelsCompleted / 20.0f;
+                    completeFactor = SaveLoad.instance.LevelsCompleted / (float)GameMaster.CommonDefs.kNumLevels;
                 }
                 if (toCheck > completeFactor)
                 {

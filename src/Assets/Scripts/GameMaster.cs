@@ -183,7 +183,7 @@ public class GameMaster : MonoBehaviour
             int CurrentUpgradeLevel = SaveLoad.instance.CurrentUpgrade;
             if (CurrentUpgradeLevel > 0)
             {
-                float Bonus = (float)Upgrades[CurrentUpgradeLevel - 1].Points * PostBonusPct;
+                float Bonus = Upgrades[CurrentUpgradeLevel - 1].Points * PostBonusPct;
                 return Mathf.CeilToInt(Bonus);
             }
         }
@@ -261,7 +261,7 @@ public class GameMaster : MonoBehaviour
         int Distance = NextLevelUp - CurrentLevelUp;
         if (Distance > 0)
         {
-            level = 1f - ((float)(NextLevelUp-totalScore) / (float)Distance);
+            level = 1f - ((float)(NextLevelUp-totalScore) / Distance);
         }
         LevelupMaterial.SetFloat("_LevelupAmount", level);
     }

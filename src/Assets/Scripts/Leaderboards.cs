@@ -50,8 +50,7 @@ public class Leaderboards : MonoBehaviour
 
     public void  SubmitScore(int score)
     {
-        long lscore = score;
-        Social.ReportScore(lscore, LeaderboardName, (bool success) => { Debug.Log((success) ? "Reported score successfully" : "Failed to report score");});
+        Social.ReportScore(score, LeaderboardName, (bool success) => { Debug.Log((success) ? "Reported score successfully" : "Failed to report score");});
     }
 
     public void CompletedAchievement(AchievementIDs achievement)

@@ -42,12 +42,12 @@ public class HUDFinger : MonoBehaviour
     public void SetMode(int mode)
     {
         AnimComp.SetBool("FinishedHold", false);
-        if (mode == 0)
+        if (mode == FingerMode.kTouchAndHold)
         {
             //hold down mode
             AnimComp.SetBool("HoldDown", true);
         }
-        else if (mode == 1)
+        else if (mode == FingerMode.kMotion)
         {
             //default normal
             AnimComp.SetBool("HoldDown", false);
