@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J14 bosses, J15 tutorial
+// Bosses and the tutorial
 public class BossTutorialTests : Game
 {
     static Animator Animated(Transform parent, string name) { return Scenes.Make(name, parent).AddComponent<Animator>(); }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J6 level machinery, J16 cut-scenes
+// Level machinery and cut-scenes
 public class MachineryTests : Game
 {
     static ActionLevelObject Door(Transform level, string name)

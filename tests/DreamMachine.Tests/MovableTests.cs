@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J20 movable level objects, and the hidden faces between blocks (J12)
+// Movable level objects, and the hidden faces between blocks
 public class MovableTests : Game
 {
     static MovableLevelObject Movable(Transform level, string name, MovableLevelObject.MovableType type, Vector3 allow)

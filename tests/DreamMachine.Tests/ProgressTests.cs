@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J7 completion and scoring, J10 saved progress and settings
+// Completion and scoring, saved progress and settings
 public class ProgressTests : Game
 {
     static GameManager CompleteLevel(float seconds)

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// J1 boot and scene flow, J2 frontend, J3 level start, J8 results screen, J9 HUD and pause menu
+// Boot and scene flow, frontend, level start, results screen, HUD and pause menu
 public class ScreenTests : Game
 {
     static string Scene { get { return SceneManager.GetActiveScene().name; } }

@@ -11,7 +11,7 @@ using SmartLocalization;
 using UnityEngine;
 using Xunit;
 
-// J11 localised text, J17 sharing and Facebook, J18 online log-on, J19 ads, J7 leaderboard and achievements
+// Localised text, sharing and Facebook, online log-on, ads, leaderboard and achievements
 public class ServiceTests : Game
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J12 theme and visuals, J13 audio
+// Theme, visuals and audio
 public class ThemeAudioTests : Game
 {
     static ShaderDefinitions Shaders { get { return LevelManager.instance.Theme.Shaders; } }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J5 touch controls
+// Touch controls
 public class TouchTests : Game
 {
     static readonly Vector2 Corner = new Vector2(10, 10);

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J4 the robot walks the level
+// The robot walks the level
 public class WalkTests : Game
 {
     static readonly Vector3 North = new Vector3(0, 0, 1), South = new Vector3(0, 0, -1), East = new Vector3(1, 0, 0), West = new Vector3(-1, 0, 0);
