@@ -403,9 +403,7 @@ public class PlayerScript : MonoBehaviour
 
         if (gm)
         {
-            GameManager ge = GameManager.instance;
-
-            float PressForce = ge.PressForce;
+            float PressForce = GameManager.instance.PressForce;
 
             // Only allow reactivation of screen (force) for android.
             if (PressForce < (HighestTouchForce - gm.PressForceSnap) && Paused && GameManager.instance.AllowUnPauseOnForceTouch())
