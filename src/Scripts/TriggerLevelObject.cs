@@ -92,7 +92,6 @@ public class TriggerLevelObject : MonoBehaviour {
         if (IsOnButton(player))
         {
             CharacterReachCounter--;
-            ActivateCounter--;
 
             switch (Type)
             {

@@ -138,6 +138,27 @@ public class WalkTests : Game
     }
 
     [Fact]
+    public void AButtonForTwoRobotsCountsEachArrival()
+    {
+        PlayLevel(level =>
+        {
+            Row(level, 3);
+            TriggerLevelObject button = Scenes.Block(level, new Vector3(0, 0, 1), "Button").gameObject.AddComponent<TriggerLevelObject>();
+            button.ActivateTriggerCount = 2;
+            button.ActivateWhenTurnedOn = Scenes.Action(Scenes.Make("Door", level), ActionLevelObject.ActionType.Anim);
+            Scenes.Robot(level, Vector3.zero);
+        });
+        PlayerScript robot = Landed();
+        Animation door = Find<Animation>("Door");
+
+        // Over the button once to the dead end: still off; back onto it: the second arrival turns it on
+        Assert.True(Until(() => robot.transform.position.z > 1.95f, 3));
+        Assert.False(door.IsPlaying("DoorAnim"));
+        Assert.True(Until(() => door.IsPlaying("DoorAnim"), 3));
+        Near(new Vector3(0, 0.5f, 1), robot.transform.position, 0.05f);
+    }
+
+    [Fact]
     public void APressurePadLetsGoAQuarterSecondAfterTheRobotLeaves()
     {
         PlayLevel(level =>
